@@ -1,0 +1,322 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using HTMLayout;
+internal class Module
+{
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayout_UseElement(void* p0);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayout_UnuseElement(void* p0);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutCreateElement(sbyte* p0, ushort* p1, void** p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutCloneElement(void* p0, void** p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetParentElement(void* p0, void** p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetNthChild(void* p0, uint p1, void** p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetElementIndex(void* p0, uint* p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetChildrenCount(void* p0, uint* p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetElementType(void* p0, sbyte** p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetAttributeByName(void* p0, sbyte* p1, ushort** p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetElementLocation(void* p0, tagRECT* p1, uint p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutDetachElement(void* p0);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutDeleteElement(void* p0);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutUpdateElement(void* p0, int p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutSetCapture(void* p0);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern int ReleaseCapture();
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutScrollToView(void* p0, int p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetScrollInfo(void* p0, tagPOINT* p1, tagRECT* p2, tagSIZE* p3);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutSetScrollPos(void* p0, tagPOINT p1, int p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetElementHwnd(void* p0, HWND__** p1, int p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetElementInnerText(void* p0, byte** p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutSetElementInnerText(void* p0, byte* p1, uint p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetElementHtml(void* p0, byte** p1, int p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutSetElementHtml(void* p0, byte* p1, uint p2, uint p3);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutSetTimer(void* p0, uint p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutSendEvent(void* p0, uint p1, void* p2, uint p3, int* p4);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutPostEvent(void* p0, uint p1, void* p2, uint p3);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutShowPopup(void* p0, void* p1, uint p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutShowPopupAt(void* p0, tagPOINT p1, int p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutHidePopup(void* p0);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutSelectParent(void* p0, sbyte* p1, uint p2, void** p3);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutInsertElement(void* p0, void* p1, uint p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetAttributeCount(void* p0, uint* p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutSetAttributeByName(void* p0, sbyte* p1, ushort* p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutClearAttributes(void* p0);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetNthAttribute(void* p0, uint p1, sbyte** p2, ushort** p3);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetStyleAttribute(void* p0, sbyte* p1, ushort** p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutSetStyleAttribute(void* p0, sbyte* p1, ushort* p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetElementState(void* p0, uint* p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutSetElementState(void* p0, uint p1, uint p2, int p3);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutCallBehaviorMethod(void* p0, METHOD_PARAMS* p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe uint wcslen(ushort* p0);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int _DllMainCRTStartup(void* p0, uint p1, void* p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern void Sleep(uint p0);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int InterlockedExchange(int* p0, int p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern uint GetCurrentThreadId();
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutDataReady(HWND__* p0, ushort* p1, byte* p2, uint p3);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe uint HTMLayoutGetMinWidth(HWND__* p0);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe uint HTMLayoutGetMinHeight(HWND__* p0, uint p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutFindElement(HWND__* p0, tagPOINT p1, void** p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetFocusElement(HWND__* p0, void** p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe void HTMLayoutSetMode(HWND__* p0, int p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutSelectionExist(HWND__* p0);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe byte* HTMLayoutGetSelectedHTML(HWND__* p0, uint* p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutClipboardCopy(HWND__* p0);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutGetRootElement(HWND__* p0, void** p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static extern unsafe bool HTMLayoutLib_GetMasterCSS(sbyte** p0, uint* p1);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutSetCSS(HWND__* p0, byte* p1, uint p2, ushort* p3, ushort* p4);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutProc(HWND__* p0, uint p1, uint p2, int p3);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static extern unsafe bool Initialize_HTMLayoutLib(sbyte* p0);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    [return: MarshalAs(UnmanagedType.U1)]
+    public static extern unsafe bool HTMLayoutLib_FindDefaultBehavior(tagNMHL_ATTACH_BEHAVIOR* p0);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutLoadHtml(HWND__* p0, byte* p1, uint p2);
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutLoadFile(HWND__* p0, ushort* p1);
+
+    // Use for managed->native callbacks...
+    public static unsafe int ElementCallback(void* he, void* param) {
+        HTMLayout.Element.ElementCallbackData callbackData;
+        HTMLayout.Element e;
+        GCHandle callbackDataHandle;
+        IntPtr pParam = new IntPtr(param);
+        callbackDataHandle = (GCHandle)pParam;
+        callbackData = callbackDataHandle.Target
+            as HTMLayout.Element.ElementCallbackData;
+        e = new HTMLayout.Element(he);
+        return (callbackData.callback(e, callbackData.param)) ? 1 : 0;
+    }
+    // Use for native->managed callbacks, one call per event...
+    public static unsafe int ElementEventProc(void* tag, void* he, uint evtg, void* prms) {
+        HTMLayout.ElementEvents events;
+        int ret;
+        HTMLayout.Element e;
+        IntPtr pTag = new IntPtr(tag);
+        GCHandle eventsHandle = (GCHandle)pTag;
+        events = eventsHandle.Target as HTMLayout.ElementEvents;
+        e = new HTMLayout.Element(he);
+        // Setup default return value...
+        ret = 0;
+        switch (evtg) {
+        case 0x0010: 
+        {
+            ret = (events.OnTimer(e)) ? 1 : 0;
+            break;
+        }
+        case 0x0000: 
+        {
+            uint evt;
+            bool attached;
+            if (ElementEvents.m_attached == null) {
+                ElementEvents.m_attached = new System.Collections.ArrayList();
+            }
+            evt = (uint)((int*)prms)[0];
+            if (evt == 1) {
+                // Save this object...
+                ElementEvents.m_attached.Add(events);
+                // Fire OnAttached event...
+                attached = (((int*)prms)[0] & 0x8000) == 0x8000;
+                events.OnAttached(attached, e);
+            }
+            else if (evt == 0) {
+                // Remove saved object as part of cleanup...
+                ElementEvents.m_attached.Remove(events);
+                // Fire OnDetached event...
+                attached = (((int*)prms)[0] & 0x8000) == 0x8000;
+                events.OnDetached(attached, e);
+            }
+            ret = 1; // We are always handled...
+            break;
+        }
+        case 0x0001: 
+        {
+            HTMLayout.Element target;
+            uint evt;
+            bool reentry;
+            MouseEvents cmd;
+            MouseButtons buttons;
+            KeyboardStates keys;
+            System.Drawing.Point pos;
+            target = new HTMLayout.Element(((int*) prms)[1]);
+            evt = (uint)((int*)prms)[0];
+            reentry = (evt & 0x8000) == 0x8000;
+            cmd = (HTMLayout.MouseEvents)evt;
+            pos = new System.Drawing.Point();
+            pos.X = ((int*)prms)[2];
+            pos.Y = ((int*)prms)[3];
+            buttons = (MouseButtons)((int*)prms)[6];
+            keys = (KeyboardStates)((int*)prms)[7];
+            ret = (events.OnMouse(reentry, e, target, pos, cmd, buttons,
+                keys)) ? 1 : 0;
+            break;
+        }
+        case 0x0002: 
+        {
+            HTMLayout.Element target;
+            uint evt;
+            bool reentry;
+            KeyEvents cmd;
+            uint code;
+            KeyboardStates keys;
+            target = new HTMLayout.Element(((int*)prms)[1]);
+            evt = (uint)((int*)prms)[0];
+            reentry = (evt & 0x8000) == 0x8000;
+            cmd = (KeyEvents)evt;
+            code = (uint)((int*)prms)[2];
+            keys = (KeyboardStates)((int*)prms)[3];
+            ret = (events.OnKey(reentry, e, target, cmd, code, keys)) ? 1 : 0;
+            break;
+        }
+        case 0x0004: 
+        {
+            HTMLayout.Element target;
+            uint evt;
+            bool reentry, entering;
+            target = new HTMLayout.Element(((int*)prms)[1]);
+            evt = (uint)((int*)prms)[0];
+            reentry = (evt & 0x8000) == 0x8000;
+            entering = (evt & 0x0001) == 0x0001;
+            ret = (events.OnFocus(reentry, e, target, entering)) ? 1 : 0;
+            break;
+        }
+        case 0x0008: 
+        {
+            HTMLayout.Element target;
+            uint evt;
+            bool reentry;
+            ScrollEvents cmd;
+            uint pos;
+            bool vertical;
+            target = new HTMLayout.Element(((int*)prms)[1]);
+            evt = (uint)((int*)prms)[0];
+            reentry = (evt & 0x8000) == 0x8000;
+            cmd = (ScrollEvents)evt;
+            pos = (uint)((int*)prms)[2];
+            vertical = (((int*)prms)[3] != 0) ? true : false;
+            ret = (events.OnScroll(reentry, e, target, cmd, pos, vertical)) ?
+                1 : 0;
+            break;
+        }
+        case 0x0020:
+        {
+            ret = (events.OnSize(e)) ? 1 : 0;
+            break;
+        }
+        case 0x0040: 
+        {
+            IntPtr ptr;
+            System.Drawing.Graphics g;
+            System.Drawing.Rectangle rect;
+            uint evt;
+            bool reentry;
+            ptr = new IntPtr(((int*)prms)[1]);
+            g = System.Drawing.Graphics.FromHdc(ptr);
+            rect = new System.Drawing.Rectangle();
+            rect.X = ((int*)prms)[2];
+            rect.Y = ((int*)prms)[3];
+            rect.Width = ((int*)prms)[4] - ((int*)prms)[2];
+            rect.Height = ((int*)prms)[5] - ((int*)prms)[3];
+            evt = (uint)((int*)prms)[0];
+            reentry = (evt & 0x8000) == 0x8000;
+            ret = (events.OnDraw(reentry, e, (HTMLayout.DrawEvents)evt, g,
+                rect)) ? 1 : 0;
+            g.Dispose();
+            break;
+        }
+        case 0x0200: 
+        {
+            ret = (events.OnMethod(e, (HTMLayout.BehaviorMethodIdentifiers)
+                ((int*)prms)[0])) ? 1 : 0;
+            break;
+        }
+        case 0x0100: 
+        {
+            HTMLayout.Element targetElement;
+            uint evt;
+            bool reentry;
+            targetElement = new HTMLayout.Element(((int*)prms)[1]);
+            evt = (uint)((int*)prms)[0];
+            reentry = (evt & 0x8000) == 0x8000;
+            ret = (events.OnEvent(reentry, e, targetElement, 
+                (HTMLayout.BehaviorEvents)evt, (HTMLayout.EventReasons)
+                ((int*)prms)[3])) ? 1 : 0;
+            break;
+        }}
+        return ret;
+    }
+
+    public static unsafe TEXT_EDIT_REPLACE_SELECTION_PARAMS* InitReplaceSelectionParams(TEXT_EDIT_REPLACE_SELECTION_PARAMS* e) { *((int*)e) = 5; return e; }
+    public static unsafe TEXT_EDIT_SELECTION_PARAMS* InitSelectionParams(TEXT_EDIT_SELECTION_PARAMS* e, [MarshalAs(UnmanagedType.U1)] bool to_set) { TEXT_EDIT_SELECTION_PARAMS* r = e; int n; if (!to_set) n = 3; else n = 4; *((int*)r) = n; return e; }
+    public static unsafe TEXT_VALUE_PARAMS* InitTextValueParams(TEXT_VALUE_PARAMS* e, [MarshalAs(UnmanagedType.U1)] bool to_set) { TEXT_VALUE_PARAMS* r = e; int n; if (!to_set) n = 1; else n = 2; *((int*)r) = n; return e; }
+
+    // Notification callback from HTMLayoutLib.dll...
+    public static unsafe int NotificationCallback(uint uMsg, uint wParam, int lParam, void* vParam) {
+        GCHandle that;
+        IntPtr p = new IntPtr(vParam);
+        that = (GCHandle)p;
+        // Pass notifications to HTMLayout.HtmlWindow notification handler...
+        return (that.Target as HTMLayout.HtmlWindow)
+            .HtmlNotification(uMsg, wParam, lParam);
+    }
+}
