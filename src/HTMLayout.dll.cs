@@ -5,38 +5,51 @@ using System.Security;
 using HTMLayout;
 internal class Module
 {
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayout_UseElement(void* p0);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayout_UnuseElement(void* p0);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutCreateElement(sbyte* p0, ushort* p1, void** p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutCloneElement(void* p0, void** p1);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetParentElement(void* p0, void** p1);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetNthChild(void* p0, uint p1, void** p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetElementIndex(void* p0, uint* p1);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetChildrenCount(void* p0, uint* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetElementType(void* p0, sbyte** p1);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetAttributeByName(void* p0, sbyte* p1, ushort** p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetElementLocation(void* p0, tagRECT* p1, uint p2);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutDetachElement(void* p0);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutDeleteElement(void* p0);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutUpdateElement(void* p0, int p1);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutSetCapture(void* p0);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int ReleaseCapture();
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutScrollToView(void* p0, int p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -45,46 +58,64 @@ internal class Module
     public static extern unsafe int HTMLayoutSetScrollPos(void* p0, tagPOINT p1, int p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetElementHwnd(void* p0, HWND__** p1, int p2);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetElementInnerText(void* p0, byte** p1);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutSetElementInnerText(void* p0, byte* p1, uint p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetElementHtml(void* p0, byte** p1, int p2);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutSetElementHtml(void* p0, byte* p1, uint p2, uint p3);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutSetTimer(void* p0, uint p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutSendEvent(void* p0, uint p1, void* p2, uint p3, int* p4);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutPostEvent(void* p0, uint p1, void* p2, uint p3);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutShowPopup(void* p0, void* p1, uint p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutShowPopupAt(void* p0, tagPOINT p1, int p2);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutHidePopup(void* p0);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutSelectParent(void* p0, sbyte* p1, uint p2, void** p3);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutInsertElement(void* p0, void* p1, uint p2);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetAttributeCount(void* p0, uint* p1);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutSetAttributeByName(void* p0, sbyte* p1, ushort* p2);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutClearAttributes(void* p0);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetNthAttribute(void* p0, uint p1, sbyte** p2, ushort** p3);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetStyleAttribute(void* p0, sbyte* p1, ushort** p2);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutSetStyleAttribute(void* p0, sbyte* p1, ushort* p2);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetElementState(void* p0, uint* p1);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutSetElementState(void* p0, uint p1, uint p2, int p3);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutCallBehaviorMethod(void* p0, METHOD_PARAMS* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -115,6 +146,7 @@ internal class Module
     public static extern unsafe byte* HTMLayoutGetSelectedHTML(HWND__* p0, uint* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutClipboardCopy(HWND__* p0);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetRootElement(HWND__* p0, void** p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -122,6 +154,7 @@ internal class Module
     public static extern unsafe bool HTMLayoutLib_GetMasterCSS(sbyte** p0, uint* p1);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutSetCSS(HWND__* p0, byte* p1, uint p2, ushort* p3, ushort* p4);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutProc(HWND__* p0, uint p1, uint p2, int p3);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -130,10 +163,20 @@ internal class Module
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool HTMLayoutLib_FindDefaultBehavior(tagNMHL_ATTACH_BEHAVIOR* p0);
+    [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutLoadHtml(HWND__* p0, byte* p1, uint p2);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutLoadFile(HWND__* p0, ushort* p1);
+    [DllImport("htmlayout")]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutSetCallback(HWND__* p0, void* p1, void* p2);
+    [DllImport("htmlayout")]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutVisitElements(void* p0, sbyte* p1, sbyte* p2, ushort* p3, void* p4, void* p5, uint p6);
+    [DllImport("htmlayout")]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutSelectElements(void* p0, sbyte* p1, void* p2, void* p3);
 
     // Use for managed->native callbacks...
     public static unsafe int ElementCallback(void* he, void* param) {
@@ -198,7 +241,7 @@ internal class Module
             MouseButtons buttons;
             KeyboardStates keys;
             System.Drawing.Point pos;
-            target = new HTMLayout.Element(((int*) prms)[1]);
+            target = new HTMLayout.Element((void*)((int*)prms)[1]);
             evt = (uint)((int*)prms)[0];
             reentry = (evt & 0x8000) == 0x8000;
             cmd = (HTMLayout.MouseEvents)evt;
@@ -219,7 +262,7 @@ internal class Module
             KeyEvents cmd;
             uint code;
             KeyboardStates keys;
-            target = new HTMLayout.Element(((int*)prms)[1]);
+            target = new HTMLayout.Element((void*)((int*)prms)[1]);
             evt = (uint)((int*)prms)[0];
             reentry = (evt & 0x8000) == 0x8000;
             cmd = (KeyEvents)evt;
@@ -233,7 +276,7 @@ internal class Module
             HTMLayout.Element target;
             uint evt;
             bool reentry, entering;
-            target = new HTMLayout.Element(((int*)prms)[1]);
+            target = new HTMLayout.Element((void*)((int*)prms)[1]);
             evt = (uint)((int*)prms)[0];
             reentry = (evt & 0x8000) == 0x8000;
             entering = (evt & 0x0001) == 0x0001;
@@ -248,7 +291,7 @@ internal class Module
             ScrollEvents cmd;
             uint pos;
             bool vertical;
-            target = new HTMLayout.Element(((int*)prms)[1]);
+            target = new HTMLayout.Element((void*)((int*)prms)[1]);
             evt = (uint)((int*)prms)[0];
             reentry = (evt & 0x8000) == 0x8000;
             cmd = (ScrollEvents)evt;
@@ -295,7 +338,7 @@ internal class Module
             HTMLayout.Element targetElement;
             uint evt;
             bool reentry;
-            targetElement = new HTMLayout.Element(((int*)prms)[1]);
+            targetElement = new HTMLayout.Element((void*)((int*)prms)[1]);
             evt = (uint)((int*)prms)[0];
             reentry = (evt & 0x8000) == 0x8000;
             ret = (events.OnEvent(reentry, e, targetElement, 
@@ -311,7 +354,7 @@ internal class Module
     public static unsafe TEXT_VALUE_PARAMS* InitTextValueParams(TEXT_VALUE_PARAMS* e, [MarshalAs(UnmanagedType.U1)] bool to_set) { TEXT_VALUE_PARAMS* r = e; int n; if (!to_set) n = 1; else n = 2; *((int*)r) = n; return e; }
 
     // Notification callback from HTMLayoutLib.dll...
-    public static unsafe int NotificationCallback(uint uMsg, uint wParam, int lParam, void* vParam) {
+    public static unsafe int NotificationCallback(uint uMsg, uint wParam, IntPtr lParam, void* vParam) {
         GCHandle that;
         IntPtr p = new IntPtr(vParam);
         that = (GCHandle)p;
@@ -319,4 +362,39 @@ internal class Module
         return (that.Target as HTMLayout.HtmlWindow)
             .HtmlNotification(uMsg, wParam, lParam);
     }
+}
+
+// Delegates through which the engine calls back into Module; their owner holds them so that they live as
+// long as it does.
+internal unsafe class cbs
+{
+    public delegate int ElementCallbackProc(void* he, void* param);
+    public delegate int ElementEventProcedure(void* tag, void* he, uint evtg, void* prms);
+    public delegate int NotificationProc(uint uMsg, uint wParam, IntPtr lParam, void* vParam);
+
+    public ElementCallbackProc elementCallback = new ElementCallbackProc(Module.ElementCallback);
+    public ElementEventProcedure elementEventProc = new ElementEventProcedure(Module.ElementEventProc);
+    public NotificationProc notificationCallback = new NotificationProc(Module.NotificationCallback);
+
+    public static void* Pointer(Delegate d) { return Marshal.GetFunctionPointerForDelegate(d).ToPointer(); }
+}
+
+// Native types of the engine's interface.
+internal struct HWND__ { public int unused; }
+internal struct tagRECT { public int left, top, right, bottom; }
+internal struct tagPOINT { public int x, y; }
+internal struct tagSIZE { public int cx, cy; }
+internal struct METHOD_PARAMS { public uint methodID; }
+internal struct TEXT_VALUE_PARAMS { public uint methodID; }
+internal struct TEXT_EDIT_SELECTION_PARAMS { public uint methodID, selection_start, selection_end; }
+internal struct TEXT_EDIT_REPLACE_SELECTION_PARAMS { public uint methodID; }
+internal unsafe struct tagNMHDR { public void* hwndFrom; public IntPtr idFrom; public uint code; }
+internal unsafe struct tagNMHL_ATTACH_BEHAVIOR
+{
+    public tagNMHDR hdr;
+    public void* element;
+    public sbyte* behaviorName;
+    public void* elementProc;
+    public void* elementTag;
+    public uint elementEvents;
 }

@@ -138,6 +138,14 @@ namespace HTMLayout {
 		} 
 		#endregion
 		
+		private void HtmlTextEditorForm_Load(object sender, System.EventArgs e) {
+			// The preview goes in first: HtmlText_TextChanged writes to it.
+			Html = new HtmlWindow();
+			Html.Dock = DockStyle.Fill;
+			HtmlPanel.Controls.Add(Html);
+			HtmlText.Text = TextToEdit;
+		}
+		
 		private void HtmlText_TextChanged(object sender, System.EventArgs e) {
 			Html.Text = HtmlText.Text;
 		}
@@ -160,6 +168,22 @@ namespace HTMLayout {
 			// Modal makes the property grid show an ellipsis button that opens a dialog for this
 			// property.
 			return System.Drawing.Design.UITypeEditorEditStyle.Modal;
+		}
+		
+		public override object EditValue(System.ComponentModel.ITypeDescriptorContext ctx,
+			IServiceProvider provider, object value) 
+		{
+			System.Windows.Forms.Design.IWindowsFormsEditorService service =
+				(System.Windows.Forms.Design.IWindowsFormsEditorService)provider.GetService(
+				typeof(System.Windows.Forms.Design.IWindowsFormsEditorService));
+			
+			using(HtmlTextEditorForm form = new HtmlTextEditorForm()) {
+				form.TextToEdit = value as string;
+				if(service.ShowDialog(form) == DialogResult.OK)
+					return form.TextToEdit;
+			}
+			
+			return value;
 		}
 	}
 }

@@ -33,5 +33,17 @@ namespace HTMLayout
 		{
 			SetSelection(0, UInt16.MaxValue);
 		}
+
+		public void SetSelection(int start, int end) 
+		{
+			TEXT_EDIT_SELECTION_PARAMS p;
+			
+			Module.InitSelectionParams(&p, true);
+			p.selection_start = (uint)start;
+			p.selection_end = (uint)end;
+			if((m_lasterror = Module.HTMLayoutCallBehaviorMethod(m_elem, (METHOD_PARAMS*)&p)) != 0) {
+				throw new ElementException(m_lasterror);
+			}
+		}
 	}
 }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Collections;
+using System.Runtime.InteropServices;
+using System.Text;
 
 namespace HTMLayout
 {
@@ -72,6 +74,25 @@ namespace HTMLayout
 			TransferPointer(null);
 		}
 
+		private void Create(string tag)
+		{
+			Create(tag, null);
+		}
+
+		private void Create(string tag, string text)
+		{
+			void* elem;
+			
+			fixed(byte* ptag = ToBytes(tag))
+			fixed(char* ptext = text) {
+				if((m_lasterror = Module.HTMLayoutCreateElement((sbyte*)ptag, (ushort*)ptext, &elem)) != 0) {
+					throw new ElementException(m_lasterror);
+				}
+			}
+			
+			TransferPointer(elem);
+		}
+
 		public bool IsValid()
 		{
 			return m_elem != null;
@@ -136,6 +157,41 @@ namespace HTMLayout
 			// The value is a format string, so literal braces in it must be written doubled, for
 			// example "{{".
 			this.InnerText = String.Format(value, pparams);
+		}
+
+		public string InnerText
+		{
+			get
+			{
+				byte* text;
+				
+				if((m_lasterror = Module.HTMLayoutGetElementInnerText(m_elem, &text)) != 0) {
+					throw new ElementException(m_lasterror);
+				}
+				
+				return FromUtf8(text);
+			}
+			set
+			{
+				byte[] text = ToBytes(value);
+				
+				fixed(byte* ptext = text) {
+					if((m_lasterror = Module.HTMLayoutSetElementInnerText(m_elem, ptext, (uint)text.Length - 1)) != 0) {
+						throw new ElementException(m_lasterror);
+					}
+				}
+			}
+		}
+
+		public void SetHtml(SetTextType type, string value)
+		{
+			byte[] html = ToBytes(value);
+			
+			fixed(byte* phtml = html) {
+				if((m_lasterror = Module.HTMLayoutSetElementHtml(m_elem, phtml, (uint)html.Length - 1, (uint)type)) != 0) {
+					throw new ElementException(m_lasterror);
+				}
+			}
 		}
 
 		public void SetHtml(SetTextType type, string value, params object [] pparams)
@@ -263,9 +319,6 @@ namespace HTMLayout
 				case (AnchorStyles.Bottom|AnchorStyles.Left): 
 					break;
 
-				case (AnchorStyles.Bottom|AnchorStyles.Right): 
-					break;
-
 				case AnchorStyles.Right: 
 					anchor = 6; 
 					break;
@@ -307,6 +360,59 @@ namespace HTMLayout
 			(param as ArrayList).Add(elem);
 			// Returning false keeps the visit going so that every match is collected.
 			return false;
+		}
+
+		public void VisitElements(string tag, string attr, string value, ElementCallbackHandler callback, object param, int depth)
+		{
+			GCHandle data = NewCallbackData(callback, param);
+			
+			try {
+				fixed(byte* ptag = ToBytes(tag), pattr = ToBytes(attr))
+				fixed(char* pvalue = value) {
+					m_lasterror = Module.HTMLayoutVisitElements(m_elem, (sbyte*)ptag, (sbyte*)pattr, (ushort*)pvalue, cbs.Pointer(cb.elementCallback), GCHandle.ToIntPtr(data).ToPointer(), (uint)depth);
+				}
+			}
+			finally {
+				data.Free();
+			}
+			
+			if(m_lasterror != 0) {
+				throw new ElementException(m_lasterror);
+			}
+		}
+
+		public void SelectElements(string css, ElementCallbackHandler callback, object param)
+		{
+			GCHandle data = NewCallbackData(callback, param);
+			
+			try {
+				fixed(byte* pcss = ToBytes(css)) {
+					m_lasterror = Module.HTMLayoutSelectElements(m_elem, (sbyte*)pcss, cbs.Pointer(cb.elementCallback), GCHandle.ToIntPtr(data).ToPointer());
+				}
+			}
+			finally {
+				data.Free();
+			}
+			
+			if(m_lasterror != 0) {
+				throw new ElementException(m_lasterror);
+			}
+		}
+
+		/// <summary>
+		/// Pins the data that Module.ElementCallback hands to the callback; the caller frees the handle.
+		/// </summary>
+		private GCHandle NewCallbackData(ElementCallbackHandler callback, object param)
+		{
+			ElementCallbackData data = new ElementCallbackData();
+			
+			data.callback = callback;
+			data.elem = this;
+			data.param = param;
+			if(cb == null)
+				cb = new cbs();
+			
+			return GCHandle.Alloc(data);
 		}
 
 		public Element GetElementById(string Id)
@@ -371,6 +477,27 @@ namespace HTMLayout
 			return FindOneParentByCSS(String.Format(css, pparams));
 		}
 
+		public Element FindOneParentByCSS(string css)
+		{
+			void* parent;
+			void* found = null;
+			
+			if((m_lasterror = Module.HTMLayoutGetParentElement(m_elem, &parent)) != 0) {
+				throw new ElementException(m_lasterror);
+			}
+			
+			if(parent == null)
+				return null;
+			
+			fixed(byte* pcss = ToBytes(css)) {
+				if((m_lasterror = Module.HTMLayoutSelectParent(parent, (sbyte*)pcss, 0, &found)) != 0) {
+					throw new ElementException(m_lasterror);
+				}
+			}
+			
+			return (found != null) ? new Element(found) : null;
+		}
+
 		public ArrayList FindAllParentsByCSS(string css, params object [] pparams)
 		{
 			return FindAllParentsByCSS(String.Format(css, pparams));
@@ -391,6 +518,19 @@ namespace HTMLayout
 		public bool MatchesCSS(string css, params object [] pparams)
 		{
 			return MatchesCSS(String.Format(css, pparams));
+		}
+
+		public bool MatchesCSS(string css)
+		{
+			void* found = null;
+			
+			fixed(byte* pcss = ToBytes(css)) {
+				if((m_lasterror = Module.HTMLayoutSelectParent(m_elem, (sbyte*)pcss, 1, &found)) != 0) {
+					throw new ElementException(m_lasterror);
+				}
+			}
+			
+			return found == m_elem;
 		}
 
 		public class ElementChildrenCollection : IEnumerable 
@@ -436,6 +576,31 @@ namespace HTMLayout
 				{
 					m_idx = UInt32.MaxValue;
 				}
+
+				public virtual bool MoveNext() 
+				{
+					uint count;
+					
+					if((m_lasterror = Module.HTMLayoutGetChildrenCount(m_elem.m_elem, &count)) != 0) {
+						throw new ElementException(m_lasterror);
+					}
+					
+					return ++m_idx < count;
+				}
+				
+				public virtual object Current 
+				{
+					get
+					{
+						void* child;
+						
+						if((m_lasterror = Module.HTMLayoutGetNthChild(m_elem.m_elem, m_idx, &child)) != 0) {
+							throw new ElementException(m_lasterror);
+						}
+						
+						return new Element(child);
+					}
+				}
 			}
 		}
 
@@ -453,6 +618,31 @@ namespace HTMLayout
 				m_lasterror = Module.HTMLayoutClearAttributes(m_elem.m_elem);
 				if(m_lasterror != 0) {
 					throw new ElementException(m_lasterror);
+				}
+			}
+
+			public string this[string name]
+			{
+				get
+				{
+					ushort* value;
+					
+					fixed(byte* pname = ToBytes(name)) {
+						if((m_lasterror = Module.HTMLayoutGetAttributeByName(m_elem.m_elem, (sbyte*)pname, &value)) != 0) {
+							throw new ElementException(m_lasterror);
+						}
+					}
+					
+					return (value != null) ? new string((char*)value) : null;
+				}
+				set
+				{
+					fixed(byte* pname = ToBytes(name))
+					fixed(char* pvalue = value) {
+						if((m_lasterror = Module.HTMLayoutSetAttributeByName(m_elem.m_elem, (sbyte*)pname, (ushort*)pvalue)) != 0) {
+							throw new ElementException(m_lasterror);
+						}
+					}
 				}
 			}
 
@@ -477,6 +667,32 @@ namespace HTMLayout
 				{
 					m_idx = UInt32.MaxValue;
 				}
+
+				public virtual bool MoveNext() 
+				{
+					uint count;
+					
+					if((m_lasterror = Module.HTMLayoutGetAttributeCount(m_elem.m_elem, &count)) != 0) {
+						throw new ElementException(m_lasterror);
+					}
+					
+					return ++m_idx < count;
+				}
+				
+				public virtual object Current 
+				{
+					get
+					{
+						sbyte* name;
+						ushort* value;
+						
+						if((m_lasterror = Module.HTMLayoutGetNthAttribute(m_elem.m_elem, m_idx, &name, &value)) != 0) {
+							throw new ElementException(m_lasterror);
+						}
+						
+						return new KeyValuePair<string, string>(new string(name), new string((char*)value));
+					}
+				}
 			}
 		}
 
@@ -488,6 +704,31 @@ namespace HTMLayout
 			{
 				m_elem = elem;
 			}
+
+			public string this[string name]
+			{
+				get
+				{
+					ushort* value;
+					
+					fixed(byte* pname = ToBytes(name)) {
+						if((m_lasterror = Module.HTMLayoutGetStyleAttribute(m_elem.m_elem, (sbyte*)pname, &value)) != 0) {
+							throw new ElementException(m_lasterror);
+						}
+					}
+					
+					return (value != null) ? new string((char*)value) : null;
+				}
+				set
+				{
+					fixed(byte* pname = ToBytes(name))
+					fixed(char* pvalue = value) {
+						if((m_lasterror = Module.HTMLayoutSetStyleAttribute(m_elem.m_elem, (sbyte*)pname, (ushort*)pvalue)) != 0) {
+							throw new ElementException(m_lasterror);
+						}
+					}
+				}
+			}
 		}
 
 		/* Element states collection */
@@ -498,6 +739,17 @@ namespace HTMLayout
 			public ElementStatesCollection(Element elem) 
 			{
 				m_elem = elem;
+			}
+
+			public bool GetState(ElementStates index) 
+			{
+				uint state;
+				
+				if((m_lasterror = Module.HTMLayoutGetElementState(m_elem.m_elem, &state)) != 0) {
+					throw new ElementException(m_lasterror);
+				}
+				
+				return (state & (uint)index) != 0;
 			}
 
 			public void SetState(ElementStates index, bool val) 
@@ -618,6 +870,14 @@ namespace HTMLayout
 			}
 		}
 
+		public string Id
+		{
+			get
+			{
+				return Attributes["id"];
+			}
+		}
+
 		// Private interface
 
 		internal void *m_elem; // handle
@@ -629,6 +889,27 @@ namespace HTMLayout
 		internal static int m_lasterror;
 
 		internal cbs cb;	    
+
+		/// <summary>
+		/// UTF-8 bytes of s ending in a zero, or null for null, for the engine's char* parameters.
+		/// </summary>
+		internal static byte[] ToBytes(string s)
+		{
+			return (s != null) ? Encoding.UTF8.GetBytes(s + "\0") : null;
+		}
+
+		internal static string FromUtf8(byte* s)
+		{
+			int length = 0;
+			
+			if(s == null)
+				return null;
+			
+			while(s[length] != 0)
+				length++;
+			
+			return Encoding.UTF8.GetString(s, length);
+		}
 		
 		/// <summary>
 		/// Releases the current handle before taking the new one, so each Element holds at most one

@@ -2,9 +2,119 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
+using System.Drawing.Design;
+using System.Runtime.InteropServices;
 
 namespace HTMLayout
 {
+	/// <summary>
+	/// The control that shows an HTML document: its Text is the page, loaded by the engine.
+	/// </summary>
+	[Designer(typeof(HtmlWindowDesigner))]
+	public unsafe class HtmlWindow : Control
+	{
+		public event DocumentCompleteHandler DocumentComplete;
+
+		[Editor(typeof(HtmlTextEditor), typeof(UITypeEditor))]
+		public override string Text
+		{
+			get
+			{
+				return base.Text;
+			}
+			set
+			{
+				base.Text = value;
+				// Before the handle exists the page is loaded when it is made.
+				if(IsHandleCreated)
+					LoadText();
+			}
+		}
+
+		public void LoadHtml(string html)
+		{
+			Text = html;
+		}
+
+		public Element GetRootElement()
+		{
+			void* root;
+			
+			if((Element.m_lasterror = Module.HTMLayoutGetRootElement((HWND__*)Handle.ToPointer(), &root)) != 0) {
+				throw new ElementException(Element.m_lasterror);
+			}
+			
+			return new Element(root);
+		}
+
+		/// <summary>
+		/// Called by Module.NotificationCallback for each notification of the engine.
+		/// </summary>
+		internal int HtmlNotification(uint msg, uint wParam, IntPtr lParam)
+		{
+			tagNMHDR* hdr = (tagNMHDR*)lParam.ToPointer();
+			
+			switch(hdr->code) {
+				case HLN_DOCUMENT_COMPLETE:
+					if(DocumentComplete != null)
+						DocumentComplete(this, EventArgs.Empty);
+					break;
+			}
+			
+			return 0;
+		}
+
+		protected override void OnHandleCreated(EventArgs e)
+		{
+			base.OnHandleCreated(e);
+			if(m_InDesigner)
+				return;
+			
+			if(!m_self.IsAllocated)
+				m_self = GCHandle.Alloc(this);
+			
+			Module.HTMLayoutSetCallback((HWND__*)Handle.ToPointer(), cbs.Pointer(m_cb.notificationCallback), GCHandle.ToIntPtr(m_self).ToPointer());
+			if(Text.Length != 0)
+				LoadText();
+		}
+
+		protected override void WndProc(ref Message m)
+		{
+			if(!m_InDesigner)
+				Module.HTMLayoutProc((HWND__*)m.HWnd.ToPointer(), (uint)m.Msg, (uint)m.WParam.ToInt64(), (int)m.LParam.ToInt64());
+			
+			base.WndProc(ref m);
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			if(m_self.IsAllocated)
+				m_self.Free();
+			
+			base.Dispose(disposing);
+		}
+
+		private void LoadText()
+		{
+			if(m_InDesigner)
+				return;
+			
+			byte[] html = Element.ToBytes(Text);
+			
+			fixed(byte* phtml = html) {
+				if((Element.m_lasterror = Module.HTMLayoutLoadHtml((HWND__*)Handle.ToPointer(), phtml, (uint)html.Length - 1)) != 0) {
+					throw new ElementException(Element.m_lasterror);
+				}
+			}
+		}
+
+		private const uint HLN_DOCUMENT_COMPLETE = 0xB04;
+
+		internal bool m_InDesigner; // set by HtmlWindowDesigner: nothing is handed to the engine
+		private cbs m_cb = new cbs();
+		private GCHandle m_self;
+	}
+
 	/// <summary>
 	/// Three drawing layers, in the order their values run: Background 0, Content 1, Foreground 2.
 	/// </summary>
