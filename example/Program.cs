@@ -16,6 +16,8 @@ namespace HTMLayout.Example
 			
 			html.Dock = DockStyle.Fill;
 			html.DocumentComplete += delegate { Console.WriteLine("DocumentComplete"); };
+			html.LinkClicked += delegate(object sender, LinkClickedEventArgs e) { Console.WriteLine("LinkClicked " + e.Url); };
+			html.ButtonClicked += delegate(object sender, ButtonClickedEventArgs e) { Console.WriteLine("ButtonClicked " + e.Id); };
 			form.Controls.Add(html);
 			form.Text = "HTMLayout example";
 			html.Text = (args.Length > 0) ? File.ReadAllText(args[0]) : Page;

@@ -177,6 +177,9 @@ internal class Module
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutSelectElements(void* p0, sbyte* p1, void* p2, void* p3);
+    [DllImport("htmlayout")]
+    [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
+    public static extern unsafe int HTMLayoutAttachEventHandlerEx(void* p0, void* p1, void* p2, uint p3);
 
     // Use for managed->native callbacks...
     public static unsafe int ElementCallback(void* he, void* param) {
@@ -397,4 +400,26 @@ internal unsafe struct tagNMHL_ATTACH_BEHAVIOR
     public void* elementProc;
     public void* elementTag;
     public uint elementEvents;
+}
+internal unsafe struct tagNMHL_CREATE_CONTROL
+{
+    public tagNMHDR hdr;
+    public void* element;
+    public void* inHwndParent;
+    public void* outControlHwnd;
+}
+internal unsafe struct tagNMHL_DESTROY_CONTROL
+{
+    public tagNMHDR hdr;
+    public void* element;
+    public void* inoutControlHwnd;
+}
+internal unsafe struct tagNMHL_LOAD_DATA
+{
+    public tagNMHDR hdr;
+    public ushort* uri;
+    public void* outData;
+    public uint outDataSize;
+    public uint dataType;
+    public void* principal;
 }

@@ -14,6 +14,13 @@ namespace HTMLayout
 	public unsafe class HtmlWindow : Control
 	{
 		public event DocumentCompleteHandler DocumentComplete;
+		public event LinkClickedHandler LinkClicked;
+		public event ButtonClickedHandler ButtonClicked;
+		public event AttachBehaviorHandler AttachBehavior;
+		public new event CreateControlHandler CreateControl;
+		public event ControlCreatedHandler ControlCreated;
+		public event DestroyControlHandler DestroyControl;
+		public event ResourceRequestedHandler ResourceRequested;
 
 		[Editor(typeof(HtmlTextEditor), typeof(UITypeEditor))]
 		public override string Text
@@ -55,13 +62,132 @@ namespace HTMLayout
 			tagNMHDR* hdr = (tagNMHDR*)lParam.ToPointer();
 			
 			switch(hdr->code) {
+				case HLN_CREATE_CONTROL:
+				{
+					tagNMHL_CREATE_CONTROL* nm = (tagNMHL_CREATE_CONTROL*)hdr;
+					CreateControlEventArgs args = new CreateControlEventArgs(new Element(nm->element), this);
+					
+					if(CreateControl != null)
+						CreateControl(this, args);
+					if(args.AbortCreation) {
+						nm->outControlHwnd = (void*)1;
+					}
+					else if(args.Control != null) {
+						Controls.Add(args.Control);
+						nm->outControlHwnd = args.Control.Handle.ToPointer();
+					}
+					break;
+				}
+				case HLN_CONTROL_CREATED:
+				{
+					tagNMHL_CREATE_CONTROL* nm = (tagNMHL_CREATE_CONTROL*)hdr;
+					
+					if(ControlCreated != null)
+						ControlCreated(this, new ControlCreatedEventArgs(new Element(nm->element), this,
+							Control.FromHandle(new IntPtr(nm->outControlHwnd))));
+					break;
+				}
+				case HLN_DESTROY_CONTROL:
+				{
+					tagNMHL_DESTROY_CONTROL* nm = (tagNMHL_DESTROY_CONTROL*)hdr;
+					Control control = Control.FromHandle(new IntPtr(nm->inoutControlHwnd));
+					DestroyControlEventArgs args = new DestroyControlEventArgs(control);
+					
+					if(DestroyControl != null)
+						DestroyControl(this, args);
+					if(args.Handled) {
+						nm->inoutControlHwnd = null;
+					}
+					else if(control != null) {
+						Controls.Remove(control);
+						control.Dispose();
+					}
+					break;
+				}
+				case HLN_LOAD_DATA:
+				{
+					UrlEventArgs args = new UrlEventArgs(new string((char*)((tagNMHL_LOAD_DATA*)hdr)->uri));
+					
+					if(ResourceRequested != null)
+						ResourceRequested(this, args);
+					return args.Handled ? LOAD_DISCARD : LOAD_OK;
+				}
+				case HLN_ATTACH_BEHAVIOR:
+				{
+					tagNMHL_ATTACH_BEHAVIOR* nm = (tagNMHL_ATTACH_BEHAVIOR*)hdr;
+					Element element = new Element(nm->element);
+					string name = new string(nm->behaviorName);
+					ElementEvents behavior = Behavior.Find(name, element);
+					
+					if(behavior == null) {
+						AttachBehaviorEventArgs args = new AttachBehaviorEventArgs(name, element);
+						if(AttachBehavior != null)
+							AttachBehavior(this, args);
+						behavior = args.Behavior;
+					}
+					if(behavior != null) {
+						nm->elementTag = Attachable(behavior);
+						nm->elementProc = cbs.Pointer(behavior.cb.elementEventProc);
+						nm->elementEvents = (uint)behavior.Subscriptions;
+					}
+					break;
+				}
 				case HLN_DOCUMENT_COMPLETE:
+				{
+					// The window's own handler turns the page's clicks into its events.
+					if(m_events == null)
+						m_events = new WindowEvents(this);
+					
+					void* tag = Attachable(m_events);
+					if((Element.m_lasterror = Module.HTMLayoutAttachEventHandlerEx(GetRootElement().m_elem, cbs.Pointer(m_events.cb.elementEventProc), tag, (uint)m_events.Subscriptions)) != 0) {
+						throw new ElementException(Element.m_lasterror);
+					}
+					
 					if(DocumentComplete != null)
 						DocumentComplete(this, EventArgs.Empty);
 					break;
+				}
 			}
 			
 			return 0;
+		}
+
+		/// <summary>
+		/// Pins a handler for the engine and makes the delegate it is called through; gives the pin's pointer.
+		/// </summary>
+		private static void* Attachable(ElementEvents events)
+		{
+			if(!events.m_attachedhandle.IsAllocated)
+				events.m_attachedhandle = GCHandle.Alloc(events);
+			if(events.cb == null)
+				events.cb = new cbs();
+			
+			return GCHandle.ToIntPtr(events.m_attachedhandle).ToPointer();
+		}
+
+		private class WindowEvents : ElementEvents
+		{
+			public WindowEvents(HtmlWindow window) : base(EventGroups.BehaviorEvent, window)
+			{
+			}
+
+			public override bool OnEvent(bool sinking, Element elem, Element target, BehaviorEvents evt, EventReasons reason)
+			{
+				HtmlWindow window = (HtmlWindow)Tag;
+				
+				if(evt == BehaviorEvents.HyperlinkClick && window.LinkClicked != null) {
+					LinkClickedEventArgs args = new LinkClickedEventArgs(target.Attributes["href"], target);
+					window.LinkClicked(window, args);
+					return args.Handled;
+				}
+				if(evt == BehaviorEvents.ButtonClick && window.ButtonClicked != null) {
+					ButtonClickedEventArgs args = new ButtonClickedEventArgs(target);
+					window.ButtonClicked(window, args);
+					return args.Handled;
+				}
+				
+				return false;
+			}
 		}
 
 		protected override void OnHandleCreated(EventArgs e)
@@ -86,6 +212,14 @@ namespace HTMLayout
 			base.WndProc(ref m);
 		}
 
+		protected override void OnSizeChanged(EventArgs e)
+		{
+			base.OnSizeChanged(e);
+			// Mono's window system sends the control no WM_SIZE, so the engine hears of a new size here.
+			if(IsHandleCreated && !m_InDesigner)
+				Module.HTMLayoutProc((HWND__*)Handle.ToPointer(), WM_SIZE, 0, (ClientSize.Height << 16) | (ClientSize.Width & 0xFFFF));
+		}
+
 		protected override void Dispose(bool disposing)
 		{
 			if(m_self.IsAllocated)
@@ -108,11 +242,20 @@ namespace HTMLayout
 			}
 		}
 
+		private const uint WM_SIZE = 0x0005;
+		private const uint HLN_CREATE_CONTROL = 0xB00;
+		private const uint HLN_LOAD_DATA = 0xB01;
+		private const uint HLN_CONTROL_CREATED = 0xB02;
 		private const uint HLN_DOCUMENT_COMPLETE = 0xB04;
+		private const uint HLN_DESTROY_CONTROL = 0xB06;
+		private const uint HLN_ATTACH_BEHAVIOR = 0xB07;
+		private const int LOAD_OK = 0;
+		private const int LOAD_DISCARD = 1;
 
 		internal bool m_InDesigner; // set by HtmlWindowDesigner: nothing is handed to the engine
 		private cbs m_cb = new cbs();
 		private GCHandle m_self;
+		private WindowEvents m_events;
 	}
 
 	/// <summary>
@@ -237,15 +380,14 @@ namespace HTMLayout
 	}
 
 	/// <summary>
-	/// Middle = 3 equals Left|Right, so a flag test for Left or Right also matches Middle; compare
-	/// values for equality instead.
+	/// The engine's button flags: left 1, right 2, middle 4.
 	/// </summary>
 	[FlagsAttribute]
 	public enum MouseButtons
 	{
 		Left			= 1,
 		Right			= 2,
-		Middle			= 3
+		Middle			= 4
 	}
 
 	/// <summary>
