@@ -84,6 +84,8 @@ static int handle_of(xmlNodePtr n)
 }
 
 #define H(n) ((void *)(intptr_t)handle_of(n))
+/* Declares e, the element of handle he, and answers INVALID_HANDLE for a dead or unknown one. */
+#define ELEMENT(e, he) element *e = get(he); if(!e) return INVALID_HANDLE
 
 static element *get(void *he)
 {
@@ -573,9 +575,7 @@ int HTMLayoutCreateElement(const char *tag, const unsigned short *text, void **h
 
 int HTMLayoutGetParentElement(void *he, void **parent)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	if(!parent)
 		return INVALID_PARAMETER;
 	*parent = H(e->node->parent);
@@ -584,9 +584,7 @@ int HTMLayoutGetParentElement(void *he, void **parent)
 
 int HTMLayoutGetChildrenCount(void *he, unsigned *count)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	if(!count)
 		return INVALID_PARAMETER;
 	*count = xmlChildElementCount(e->node);
@@ -595,9 +593,7 @@ int HTMLayoutGetChildrenCount(void *he, unsigned *count)
 
 int HTMLayoutGetNthChild(void *he, unsigned n, void **child)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	xmlNodePtr c = xmlFirstElementChild(e->node);
 	while(c && n--)
 		c = xmlNextElementSibling(c);
@@ -625,9 +621,7 @@ int HTMLayoutInsertElement(void *he, void *parent, unsigned index)
 
 int HTMLayoutDetachElement(void *he)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	xmlUnlinkNode(e->node);
 	xmlSetTreeDoc(e->node, NULL);
 	return OK;
@@ -635,9 +629,7 @@ int HTMLayoutDetachElement(void *he)
 
 int HTMLayoutDeleteElement(void *he)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	drop(e->node);
 	return OK;
 }
@@ -649,9 +641,7 @@ int HTMLayoutUpdateElement(void *he, int now)
 
 int HTMLayoutGetElementInnerText(void *he, unsigned char **text)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	if(!text)
 		return INVALID_PARAMETER;
 	*text = keep(e, xmlNodeGetContent(e->node));
@@ -660,9 +650,7 @@ int HTMLayoutGetElementInnerText(void *he, unsigned char **text)
 
 int HTMLayoutSetElementInnerText(void *he, const unsigned char *text, unsigned length)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	if(!text)
 		return INVALID_PARAMETER;
 	while(e->node->children)
@@ -673,9 +661,7 @@ int HTMLayoutSetElementInnerText(void *he, const unsigned char *text, unsigned l
 
 int HTMLayoutSetElementHtml(void *he, const unsigned char *html, unsigned length, unsigned where)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	xmlNodePtr n = e->node, first = n->children, anchor = n, body = NULL;
 	if(!html || where > 5 || (where >= 3 && (!n->parent || n->parent->type != XML_ELEMENT_NODE)))
 		return INVALID_PARAMETER;
@@ -709,9 +695,7 @@ int HTMLayoutSetElementHtml(void *he, const unsigned char *html, unsigned length
 
 int HTMLayoutGetAttributeByName(void *he, const char *name, const unsigned short **value)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	if(!name || !value)
 		return INVALID_PARAMETER;
 	char *v = attr(e->node, name);
@@ -722,9 +706,7 @@ int HTMLayoutGetAttributeByName(void *he, const char *name, const unsigned short
 
 int HTMLayoutSetAttributeByName(void *he, const char *name, const unsigned short *value)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	if(!name)
 		return INVALID_PARAMETER;
 	char *v = value ? utf8(value) : NULL;
@@ -738,9 +720,7 @@ int HTMLayoutSetAttributeByName(void *he, const char *name, const unsigned short
 
 int HTMLayoutGetAttributeCount(void *he, unsigned *count)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	if(!count)
 		return INVALID_PARAMETER;
 	*count = 0;
@@ -751,9 +731,7 @@ int HTMLayoutGetAttributeCount(void *he, unsigned *count)
 
 int HTMLayoutGetNthAttribute(void *he, unsigned n, const char **name, const unsigned short **value)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	xmlAttrPtr a = e->node->properties;
 	while(a && n--)
 		a = a->next;
@@ -768,9 +746,7 @@ int HTMLayoutGetNthAttribute(void *he, unsigned n, const char **name, const unsi
 
 int HTMLayoutClearAttributes(void *he)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	while(e->node->properties)
 		xmlRemoveProp(e->node->properties);
 	return OK;
@@ -778,9 +754,7 @@ int HTMLayoutClearAttributes(void *he)
 
 int HTMLayoutGetStyleAttribute(void *he, const char *name, const unsigned short **value)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	if(!name || !value)
 		return INVALID_PARAMETER;
 	char *style = attr(e->node, "style"), n[256], v[256];
@@ -794,9 +768,7 @@ int HTMLayoutGetStyleAttribute(void *he, const char *name, const unsigned short 
 
 int HTMLayoutSetStyleAttribute(void *he, const char *name, const unsigned short *value)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	if(!name)
 		return INVALID_PARAMETER;
 	char *style = attr(e->node, "style"), n[256], v[256], *nv = value ? utf8(value) : NULL;
@@ -815,9 +787,7 @@ int HTMLayoutSetStyleAttribute(void *he, const char *name, const unsigned short 
 
 int HTMLayoutGetElementState(void *he, unsigned *state)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	if(!state)
 		return INVALID_PARAMETER;
 	*state = e->state;
@@ -826,18 +796,14 @@ int HTMLayoutGetElementState(void *he, unsigned *state)
 
 int HTMLayoutSetElementState(void *he, unsigned set, unsigned clear, int update)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	e->state = (e->state & ~clear) | set;
 	return OK;
 }
 
 int HTMLayoutSelectElements(void *he, const char *css, element_callback cb, void *param)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	if(!css || !cb || matches(NULL, css) < 0)
 		return INVALID_PARAMETER;
 	list l = { 0 };
@@ -852,9 +818,7 @@ int HTMLayoutSelectElements(void *he, const char *css, element_callback cb, void
 int HTMLayoutVisitElements(void *he, const char *tag, const char *name, const unsigned short *value,
 	element_callback cb, void *param, unsigned depth)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	if(!cb)
 		return INVALID_PARAMETER;
 	char *v = value ? utf8(value) : NULL;
@@ -874,9 +838,7 @@ int HTMLayoutVisitElements(void *he, const char *tag, const char *name, const un
 
 int HTMLayoutSelectParent(void *he, const char *css, unsigned depth, void **found)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	if(!css || !found || matches(NULL, css) < 0)
 		return INVALID_PARAMETER;
 	*found = NULL;
@@ -891,9 +853,7 @@ int HTMLayoutSelectParent(void *he, const char *css, unsigned depth, void **foun
 
 int HTMLayoutCallBehaviorMethod(void *he, unsigned *prms)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	if(!prms)
 		return INVALID_PARAMETER;
 	if(call((int)(intptr_t)he, METHOD_CALL, prms))
@@ -934,9 +894,7 @@ int ReleaseCapture(void)
 
 int HTMLayoutSetTimer(void *he, unsigned ms)
 {
-	element *e = get(he);
-	if(!e)
-		return INVALID_HANDLE;
+	ELEMENT(e, he);
 	e->timer = ms;
 	e->due = now() + ms;
 	return OK;
