@@ -634,7 +634,7 @@ int HTMLayoutDeleteElement(void *he)
 	return OK;
 }
 
-int HTMLayoutUpdateElement(void *he, int now)
+int HTMLayoutUpdateElement(void *he, int render_now)
 {
 	return get(he) ? OK : INVALID_HANDLE;
 }

@@ -68,10 +68,10 @@ namespace HTMLayout.Tests
 				page.Html.LinkClicked += delegate(object sender, LinkClickedEventArgs e) { clicks.Add(e.Url + " " + (e.Element == page.Find("a"))); };
 				page.Html.ButtonClicked += delegate(object sender, ButtonClickedEventArgs e) { clicks.Add(e.Id); };
 				eat.Handles = "ButtonClick";
-				page.Html.Click(5, 5);
-				page.Html.Click(5, 25);
+				page.Html.ClickAt(5, 5);
+				page.Html.ClickAt(5, 25);
 				page.Html.Key(0x0D);
-				page.Html.Click(5, 45);
+				page.Html.ClickAt(5, 45);
 				page.Html.Send(0x0201, 1, 5, 25);
 				page.Html.Send(0x0202, 0, 5, 5);
 				Assert.Equal(new[] { "next.html True", "ok", "ok" }, clicks);
@@ -86,10 +86,10 @@ namespace HTMLayout.Tests
 			using(Page page = new Page("<div id='t' style='behavior:probe'>text<button id='b'>B</button></div>")) {
 				Element div = page.Find("#t");
 				page.Html.Send(WM_MOUSEMOVE, MK_MBUTTON, 5, 5);
-				page.Html.Click(5, 5);
+				page.Html.ClickAt(5, 5);
 				page.Html.Send(WM_KEYDOWN, 0x10, 0, 0);
 				page.Html.Send(WM_CHAR, 'a', 0, 0);
-				page.Html.Click(5, 25);
+				page.Html.ClickAt(5, 25);
 				div.PostEvent(256, div, 0);
 				page.Form.Width += 10;
 				div.SetTimer(1);

@@ -37,7 +37,7 @@ namespace HTMLayout.Tests
 				WndProc(ref m);
 			}
 
-			public void Click(int x, int y)
+			public void ClickAt(int x, int y)
 			{
 				Send(0x0201, 1, x, y);
 				Send(0x0202, 0, x, y);
