@@ -128,11 +128,14 @@ static void collect(xmlNodePtr n, list *l, int depth)
 		}
 }
 
+/* The root and its element descendants; none when the document has lost its root. */
 static list all(xmlNodePtr root)
 {
 	list l = { 0 };
-	push(&l, handle_of(root));
-	collect(root, &l, 0);
+	if(root) {
+		push(&l, handle_of(root));
+		collect(root, &l, 0);
+	}
 	return l;
 }
 
@@ -530,7 +533,7 @@ static void end_document(window *w, int tell)
 		}
 	}
 	free(l.v);
-	kill(xmlDocGetRootElement(w->doc));
+	kill((xmlNodePtr)w->doc);
 	xmlFreeDoc(w->doc);
 	w->doc = NULL;
 	w->focus = w->hover = w->pressed = w->scroll = 0;
@@ -608,6 +611,9 @@ int HTMLayoutInsertElement(void *he, void *parent, unsigned index)
 	element *e = get(he), *p = get(parent);
 	if(!e || !p)
 		return INVALID_HANDLE;
+	for(xmlNodePtr a = p->node; a; a = a->parent)
+		if(a == e->node)
+			return INVALID_PARAMETER;
 	xmlUnlinkNode(e->node);
 	xmlNodePtr c = xmlFirstElementChild(p->node);
 	while(c && index--)
@@ -931,7 +937,7 @@ int HTMLayoutHidePopup(void *he)
 int HTMLayoutScrollToView(void *he, int top)
 {
 	element *e = get(he);
-	window *w = e ? windows : NULL;
+	window *w = e && e->node->doc ? windows : NULL;
 	while(w && w->doc != e->node->doc)
 		w = w->next;
 	if(!w)
@@ -981,10 +987,10 @@ int HTMLayoutLoadHtml(void *hwnd, const unsigned char *html, unsigned length)
 	end_document(w, 1);
 	w->doc = htmlReadMemory((const char *)html, length, NULL, "UTF-8",
 		HTML_PARSE_NOERROR | HTML_PARSE_NOWARNING | HTML_PARSE_NONET);
-	if(!w->doc) {
+	if(!w->doc)
 		w->doc = htmlNewDocNoDtD(NULL, NULL);
+	if(!xmlDocGetRootElement(w->doc))
 		xmlDocSetRootElement(w->doc, xmlNewNode(NULL, BAD_CAST "html"));
-	}
 	list l = all(xmlDocGetRootElement(w->doc));
 	for(int i = 0; i < l.n; i++) {
 		xmlNodePtr n = live(l.v[i]) ? elems[l.v[i]]->node : NULL;
@@ -1033,7 +1039,7 @@ int HTMLayoutProc(void *hwnd, unsigned msg, unsigned wparam, int lparam)
 			call(l.v[i], SIZE, NULL);
 		free(l.v);
 	}
-	else if(msg >= 0x0200 && msg <= 0x0203) {
+	else if(msg >= 0x0200 && msg <= 0x0203 && root) {
 		int h = in_window(w, capture) ? capture : layout(w, 0, y + w->scroll);
 		int buttons = msg == 0x0200 ? (wparam & 3) | (wparam & 0x10 ? 4 : 0) : 1;
 		if(msg == 0x0200 && h != w->hover) {
@@ -1054,7 +1060,7 @@ int HTMLayoutProc(void *hwnd, unsigned msg, unsigned wparam, int lparam)
 			click(h, 0);
 		w->pressed = msg == 0x0202 ? 0 : w->pressed;
 	}
-	else if(msg >= 0x0100 && msg <= 0x0102) {
+	else if(msg >= 0x0100 && msg <= 0x0102 && root) {
 		unsigned bit = wparam == 0x10 ? 2 : wparam == 0x11 ? 1 : wparam == 0x12 ? 4 : 0;
 		if(msg == 0x0100)
 			w->keys |= bit;

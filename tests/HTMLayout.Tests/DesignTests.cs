@@ -26,7 +26,8 @@ namespace HTMLayout.Tests
 				form.Show();
 				TextBox text = (TextBox)Find(form, typeof(TextBox));
 				Shown = text.Text;
-				text.Text = Typed;
+				for(int i = 1; i <= Typed.Length; i++)
+					text.Text = Typed.Substring(0, i);
 				Preview = ((HtmlWindow)Find(form, typeof(HtmlWindow))).GetRootElement().InnerText;
 				(Save ? form.AcceptButton : form.CancelButton).PerformClick();
 				return form.DialogResult;

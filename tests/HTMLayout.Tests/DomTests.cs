@@ -32,6 +32,9 @@ namespace HTMLayout.Tests
 				page.Html.LoadHtml("<p id='q'>again</p>");
 				Assert.Equal(2, complete);
 				Assert.Equal("again", page.Root.GetElementById("q").InnerText);
+				page.Html.LoadHtml("<!-- note -->");
+				Assert.Equal(3, complete);
+				Assert.True(page.Root.MatchesCSS("html"));
 			}
 		}
 
@@ -123,6 +126,13 @@ namespace HTMLayout.Tests
 				Assert.Equal("0|2|3", Texts(ul.Children));
 				ElementException e = Assert.Throws<ElementException>(() => other.InnerText);
 				Assert.Equal("Invalid handle.", e.Message);
+				e = Assert.Throws<ElementException>(() => page.Find("li").Children.Insert(0, ul));
+				Assert.Equal("Invalid parameter", e.Message);
+				page.Root.Delete();
+				page.Html.Send(0x0200, 0, 5, 5);
+				page.Form.Width += 10;
+				page.Html.LoadHtml("<p>after</p>");
+				Assert.Equal("after", page.Root.InnerText);
 			}
 		}
 
