@@ -533,6 +533,7 @@ static void end_document(window *w, int tell)
 		}
 	}
 	free(l.v);
+	/* A document begins like a node, and its children are there with or without a root. */
 	kill((xmlNodePtr)w->doc);
 	xmlFreeDoc(w->doc);
 	w->doc = NULL;
@@ -1060,7 +1061,7 @@ int HTMLayoutProc(void *hwnd, unsigned msg, unsigned wparam, int lparam)
 			click(h, 0);
 		w->pressed = msg == 0x0202 ? 0 : w->pressed;
 	}
-	else if(msg >= 0x0100 && msg <= 0x0102 && root) {
+	else if(msg >= 0x0100 && msg <= 0x0102) {
 		unsigned bit = wparam == 0x10 ? 2 : wparam == 0x11 ? 1 : wparam == 0x12 ? 4 : 0;
 		if(msg == 0x0100)
 			w->keys |= bit;
@@ -1068,7 +1069,7 @@ int HTMLayoutProc(void *hwnd, unsigned msg, unsigned wparam, int lparam)
 			w->keys &= ~bit;
 		int h = in_window(w, w->focus) ? w->focus : root;
 		int prms[4] = { msg - 0x0100, h, wparam, w->keys };
-		if(!dispatch(KEY, prms) && msg == 0x0100 && (wparam == 0x0D || wparam == 0x20) && h == w->focus)
+		if(h && !dispatch(KEY, prms) && msg == 0x0100 && (wparam == 0x0D || wparam == 0x20) && h == w->focus)
 			click(h, 1);
 	}
 	return 0;
