@@ -834,6 +834,11 @@ namespace HTMLayout
 			return m_elem == elem.m_elem;
 	    	}
 
+		public override int GetHashCode()
+		{
+			return (int)m_elem;
+		}
+
 		// Public interface
 
 		public ElementChildrenCollection Children

@@ -58,6 +58,7 @@ namespace HTMLayout.Tests
 				Assert.Equal("one bold", root.GetElementById("p1").InnerText);
 				Assert.Null(root.GetElementById("none"));
 				Assert.True(root.FindOneByCSS("#{0}", "p1") == root.GetElementById("p1"));
+				Assert.True(new Hashtable { { b, 1 } }.ContainsKey(page.Find("b")));
 				Assert.Equal("one bold|two", Texts(root.FindAllByCSS("div.{0} p", "box")));
 				Assert.Equal("a", b.FindOneParentByCSS("div").Id);
 				Assert.Equal("p1|a", String.Join("|", Array.ConvertAll(b.FindAllParentsByCSS("[id]").ToArray(), e => ((Element)e).Id)));
