@@ -186,8 +186,7 @@ internal class Module
         HTMLayout.Element.ElementCallbackData callbackData;
         HTMLayout.Element e;
         GCHandle callbackDataHandle;
-        IntPtr pParam = new IntPtr(param);
-        callbackDataHandle = (GCHandle)pParam;
+        callbackDataHandle = (GCHandle)new IntPtr(param);
         callbackData = callbackDataHandle.Target
             as HTMLayout.Element.ElementCallbackData;
         e = new HTMLayout.Element(he);
@@ -198,22 +197,21 @@ internal class Module
         HTMLayout.ElementEvents events;
         int ret;
         HTMLayout.Element e;
-        IntPtr pTag = new IntPtr(tag);
-        GCHandle eventsHandle = (GCHandle)pTag;
+        GCHandle eventsHandle = (GCHandle)new IntPtr(tag);
         events = eventsHandle.Target as HTMLayout.ElementEvents;
         e = new HTMLayout.Element(he);
         // Setup default return value...
         ret = 0;
         switch (evtg) {
-        case 0x0010: 
+        case (uint)EventGroups.Timer:
         {
             ret = (events.OnTimer(e)) ? 1 : 0;
             break;
         }
-        case 0x0000: 
+        case (uint)EventGroups.Initialization:
         {
             uint evt;
-            bool attached;
+            bool sinking;
             if (ElementEvents.m_attached == null) {
                 ElementEvents.m_attached = new System.Collections.ArrayList();
             }
@@ -222,100 +220,100 @@ internal class Module
                 // Save this object...
                 ElementEvents.m_attached.Add(events);
                 // Fire OnAttached event...
-                attached = (((int*)prms)[0] & 0x8000) == 0x8000;
-                events.OnAttached(attached, e);
+                sinking = (((int*)prms)[0] & 0x8000) == 0x8000;
+                events.OnAttached(sinking, e);
             }
             else if (evt == 0) {
                 // Remove saved object as part of cleanup...
                 ElementEvents.m_attached.Remove(events);
                 // Fire OnDetached event...
-                attached = (((int*)prms)[0] & 0x8000) == 0x8000;
-                events.OnDetached(attached, e);
+                sinking = (((int*)prms)[0] & 0x8000) == 0x8000;
+                events.OnDetached(sinking, e);
             }
             ret = 1; // We are always handled...
             break;
         }
-        case 0x0001: 
+        case (uint)EventGroups.Mouse:
         {
             HTMLayout.Element target;
             uint evt;
-            bool reentry;
+            bool sinking;
             MouseEvents cmd;
             MouseButtons buttons;
             KeyboardStates keys;
             System.Drawing.Point pos;
             target = new HTMLayout.Element((void*)((int*)prms)[1]);
             evt = (uint)((int*)prms)[0];
-            reentry = (evt & 0x8000) == 0x8000;
+            sinking = (evt & 0x8000) == 0x8000;
             cmd = (HTMLayout.MouseEvents)evt;
             pos = new System.Drawing.Point();
             pos.X = ((int*)prms)[2];
             pos.Y = ((int*)prms)[3];
             buttons = (MouseButtons)((int*)prms)[6];
             keys = (KeyboardStates)((int*)prms)[7];
-            ret = (events.OnMouse(reentry, e, target, pos, cmd, buttons,
+            ret = (events.OnMouse(sinking, e, target, pos, cmd, buttons,
                 keys)) ? 1 : 0;
             break;
         }
-        case 0x0002: 
+        case (uint)EventGroups.Key:
         {
             HTMLayout.Element target;
             uint evt;
-            bool reentry;
+            bool sinking;
             KeyEvents cmd;
             uint code;
             KeyboardStates keys;
             target = new HTMLayout.Element((void*)((int*)prms)[1]);
             evt = (uint)((int*)prms)[0];
-            reentry = (evt & 0x8000) == 0x8000;
+            sinking = (evt & 0x8000) == 0x8000;
             cmd = (KeyEvents)evt;
             code = (uint)((int*)prms)[2];
             keys = (KeyboardStates)((int*)prms)[3];
-            ret = (events.OnKey(reentry, e, target, cmd, code, keys)) ? 1 : 0;
+            ret = (events.OnKey(sinking, e, target, cmd, code, keys)) ? 1 : 0;
             break;
         }
-        case 0x0004: 
+        case (uint)EventGroups.Focus:
         {
             HTMLayout.Element target;
             uint evt;
-            bool reentry, entering;
+            bool sinking, entering;
             target = new HTMLayout.Element((void*)((int*)prms)[1]);
             evt = (uint)((int*)prms)[0];
-            reentry = (evt & 0x8000) == 0x8000;
+            sinking = (evt & 0x8000) == 0x8000;
             entering = (evt & 0x0001) == 0x0001;
-            ret = (events.OnFocus(reentry, e, target, entering)) ? 1 : 0;
+            ret = (events.OnFocus(sinking, e, target, entering)) ? 1 : 0;
             break;
         }
-        case 0x0008: 
+        case (uint)EventGroups.Scroll:
         {
             HTMLayout.Element target;
             uint evt;
-            bool reentry;
+            bool sinking;
             ScrollEvents cmd;
             uint pos;
             bool vertical;
             target = new HTMLayout.Element((void*)((int*)prms)[1]);
             evt = (uint)((int*)prms)[0];
-            reentry = (evt & 0x8000) == 0x8000;
+            sinking = (evt & 0x8000) == 0x8000;
             cmd = (ScrollEvents)evt;
             pos = (uint)((int*)prms)[2];
-            vertical = (((int*)prms)[3] != 0) ? true : false;
-            ret = (events.OnScroll(reentry, e, target, cmd, pos, vertical)) ?
+            vertical = ((int*)prms)[3] != 0;
+            ret = (events.OnScroll(sinking, e, target, cmd, pos, vertical)) ?
                 1 : 0;
             break;
         }
-        case 0x0020:
+        case (uint)EventGroups.Size:
         {
             ret = (events.OnSize(e)) ? 1 : 0;
             break;
         }
-        case 0x0040: 
+        case (uint)EventGroups.Draw:
         {
             IntPtr ptr;
             System.Drawing.Graphics g;
             System.Drawing.Rectangle rect;
             uint evt;
-            bool reentry;
+            bool sinking;
             ptr = new IntPtr(((int*)prms)[1]);
             g = System.Drawing.Graphics.FromHdc(ptr);
             rect = new System.Drawing.Rectangle();
@@ -324,27 +322,27 @@ internal class Module
             rect.Width = ((int*)prms)[4] - ((int*)prms)[2];
             rect.Height = ((int*)prms)[5] - ((int*)prms)[3];
             evt = (uint)((int*)prms)[0];
-            reentry = (evt & 0x8000) == 0x8000;
-            ret = (events.OnDraw(reentry, e, (HTMLayout.DrawEvents)evt, g,
+            sinking = (evt & 0x8000) == 0x8000;
+            ret = (events.OnDraw(sinking, e, (HTMLayout.DrawEvents)evt, g,
                 rect)) ? 1 : 0;
             g.Dispose();
             break;
         }
-        case 0x0200: 
+        case (uint)EventGroups.MethodCall:
         {
             ret = (events.OnMethod(e, (HTMLayout.BehaviorMethodIdentifiers)
                 ((int*)prms)[0])) ? 1 : 0;
             break;
         }
-        case 0x0100: 
+        case (uint)EventGroups.BehaviorEvent:
         {
             HTMLayout.Element targetElement;
             uint evt;
-            bool reentry;
+            bool sinking;
             targetElement = new HTMLayout.Element((void*)((int*)prms)[1]);
             evt = (uint)((int*)prms)[0];
-            reentry = (evt & 0x8000) == 0x8000;
-            ret = (events.OnEvent(reentry, e, targetElement, 
+            sinking = (evt & 0x8000) == 0x8000;
+            ret = (events.OnEvent(sinking, e, targetElement, 
                 (HTMLayout.BehaviorEvents)evt, (HTMLayout.EventReasons)
                 ((int*)prms)[3])) ? 1 : 0;
             break;
@@ -352,15 +350,14 @@ internal class Module
         return ret;
     }
 
-    public static unsafe TEXT_EDIT_REPLACE_SELECTION_PARAMS* InitReplaceSelectionParams(TEXT_EDIT_REPLACE_SELECTION_PARAMS* e) { *((int*)e) = 5; return e; }
-    public static unsafe TEXT_EDIT_SELECTION_PARAMS* InitSelectionParams(TEXT_EDIT_SELECTION_PARAMS* e, [MarshalAs(UnmanagedType.U1)] bool to_set) { TEXT_EDIT_SELECTION_PARAMS* r = e; int n; if (!to_set) n = 3; else n = 4; *((int*)r) = n; return e; }
-    public static unsafe TEXT_VALUE_PARAMS* InitTextValueParams(TEXT_VALUE_PARAMS* e, [MarshalAs(UnmanagedType.U1)] bool to_set) { TEXT_VALUE_PARAMS* r = e; int n; if (!to_set) n = 1; else n = 2; *((int*)r) = n; return e; }
+    public static unsafe TEXT_EDIT_REPLACE_SELECTION_PARAMS* InitReplaceSelectionParams(TEXT_EDIT_REPLACE_SELECTION_PARAMS* e) { e->methodID = (uint)BehaviorMethodIdentifiers.TextEditReplaceSelection; return e; }
+    public static unsafe TEXT_EDIT_SELECTION_PARAMS* InitSelectionParams(TEXT_EDIT_SELECTION_PARAMS* e, [MarshalAs(UnmanagedType.U1)] bool to_set) { e->methodID = (uint)(to_set ? BehaviorMethodIdentifiers.TextEditSetSelection : BehaviorMethodIdentifiers.TextEditGetSelection); return e; }
+    public static unsafe TEXT_VALUE_PARAMS* InitTextValueParams(TEXT_VALUE_PARAMS* e, [MarshalAs(UnmanagedType.U1)] bool to_set) { e->methodID = (uint)(to_set ? BehaviorMethodIdentifiers.SetTextValue : BehaviorMethodIdentifiers.GetTextValue); return e; }
 
     // Notification callback from HTMLayoutLib.dll...
     public static unsafe int NotificationCallback(uint uMsg, uint wParam, IntPtr lParam, void* vParam) {
         GCHandle that;
-        IntPtr p = new IntPtr(vParam);
-        that = (GCHandle)p;
+        that = (GCHandle)new IntPtr(vParam);
         // Pass notifications to HTMLayout.HtmlWindow notification handler...
         return (that.Target as HTMLayout.HtmlWindow)
             .HtmlNotification(uMsg, wParam, lParam);
