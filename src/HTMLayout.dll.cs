@@ -7,51 +7,51 @@ internal class Module
 {
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayout_UseElement(void* p0);
+    public static extern unsafe int HTMLayout_UseElement(void* he);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayout_UnuseElement(void* p0);
+    public static extern unsafe int HTMLayout_UnuseElement(void* he);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutCreateElement(sbyte* p0, ushort* p1, void** p2);
+    public static extern unsafe int HTMLayoutCreateElement(sbyte* tag, ushort* text, void** he);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutCloneElement(void* p0, void** p1);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutGetParentElement(void* p0, void** p1);
+    public static extern unsafe int HTMLayoutGetParentElement(void* he, void** parent);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutGetNthChild(void* p0, uint p1, void** p2);
+    public static extern unsafe int HTMLayoutGetNthChild(void* he, uint n, void** child);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetElementIndex(void* p0, uint* p1);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutGetChildrenCount(void* p0, uint* p1);
+    public static extern unsafe int HTMLayoutGetChildrenCount(void* he, uint* count);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetElementType(void* p0, sbyte** p1);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutGetAttributeByName(void* p0, sbyte* p1, ushort** p2);
+    public static extern unsafe int HTMLayoutGetAttributeByName(void* he, sbyte* name, ushort** value);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetElementLocation(void* p0, tagRECT* p1, uint p2);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutDetachElement(void* p0);
+    public static extern unsafe int HTMLayoutDetachElement(void* he);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutDeleteElement(void* p0);
+    public static extern unsafe int HTMLayoutDeleteElement(void* he);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutUpdateElement(void* p0, int p1);
+    public static extern unsafe int HTMLayoutUpdateElement(void* he, int render_now);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutSetCapture(void* p0);
+    public static extern unsafe int HTMLayoutSetCapture(void* he);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern int ReleaseCapture();
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutScrollToView(void* p0, int p1);
+    public static extern unsafe int HTMLayoutScrollToView(void* he, int top);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetScrollInfo(void* p0, tagPOINT* p1, tagRECT* p2, tagSIZE* p3);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -60,64 +60,64 @@ internal class Module
     public static extern unsafe int HTMLayoutGetElementHwnd(void* p0, HWND__** p1, int p2);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutGetElementInnerText(void* p0, byte** p1);
+    public static extern unsafe int HTMLayoutGetElementInnerText(void* he, byte** text);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutSetElementInnerText(void* p0, byte* p1, uint p2);
+    public static extern unsafe int HTMLayoutSetElementInnerText(void* he, byte* text, uint length);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutGetElementHtml(void* p0, byte** p1, int p2);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutSetElementHtml(void* p0, byte* p1, uint p2, uint p3);
+    public static extern unsafe int HTMLayoutSetElementHtml(void* he, byte* html, uint length, uint where);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutSetTimer(void* p0, uint p1);
+    public static extern unsafe int HTMLayoutSetTimer(void* he, uint milliseconds);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutSendEvent(void* p0, uint p1, void* p2, uint p3, int* p4);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutPostEvent(void* p0, uint p1, void* p2, uint p3);
+    public static extern unsafe int HTMLayoutPostEvent(void* he, uint code, void* source, uint reason);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutShowPopup(void* p0, void* p1, uint p2);
+    public static extern unsafe int HTMLayoutShowPopup(void* he, void* anchor, uint placement);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutShowPopupAt(void* p0, tagPOINT p1, int p2);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutHidePopup(void* p0);
+    public static extern unsafe int HTMLayoutHidePopup(void* he);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutSelectParent(void* p0, sbyte* p1, uint p2, void** p3);
+    public static extern unsafe int HTMLayoutSelectParent(void* he, sbyte* css, uint depth, void** found);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutInsertElement(void* p0, void* p1, uint p2);
+    public static extern unsafe int HTMLayoutInsertElement(void* he, void* parent, uint index);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutGetAttributeCount(void* p0, uint* p1);
+    public static extern unsafe int HTMLayoutGetAttributeCount(void* he, uint* count);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutSetAttributeByName(void* p0, sbyte* p1, ushort* p2);
+    public static extern unsafe int HTMLayoutSetAttributeByName(void* he, sbyte* name, ushort* value);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutClearAttributes(void* p0);
+    public static extern unsafe int HTMLayoutClearAttributes(void* he);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutGetNthAttribute(void* p0, uint p1, sbyte** p2, ushort** p3);
+    public static extern unsafe int HTMLayoutGetNthAttribute(void* he, uint n, sbyte** name, ushort** value);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutGetStyleAttribute(void* p0, sbyte* p1, ushort** p2);
+    public static extern unsafe int HTMLayoutGetStyleAttribute(void* he, sbyte* name, ushort** value);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutSetStyleAttribute(void* p0, sbyte* p1, ushort* p2);
+    public static extern unsafe int HTMLayoutSetStyleAttribute(void* he, sbyte* name, ushort* value);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutGetElementState(void* p0, uint* p1);
+    public static extern unsafe int HTMLayoutGetElementState(void* he, uint* state);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutSetElementState(void* p0, uint p1, uint p2, int p3);
+    public static extern unsafe int HTMLayoutSetElementState(void* he, uint toset, uint toclear, int update);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutCallBehaviorMethod(void* p0, METHOD_PARAMS* p1);
+    public static extern unsafe int HTMLayoutCallBehaviorMethod(void* he, METHOD_PARAMS* prms);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe uint wcslen(ushort* p0);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
@@ -148,7 +148,7 @@ internal class Module
     public static extern unsafe int HTMLayoutClipboardCopy(HWND__* p0);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutGetRootElement(HWND__* p0, void** p1);
+    public static extern unsafe int HTMLayoutGetRootElement(HWND__* hwnd, void** root);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool HTMLayoutLib_GetMasterCSS(sbyte** p0, uint* p1);
@@ -156,7 +156,7 @@ internal class Module
     public static extern unsafe int HTMLayoutSetCSS(HWND__* p0, byte* p1, uint p2, ushort* p3, ushort* p4);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutProc(HWND__* p0, uint p1, uint p2, int p3);
+    public static extern unsafe int HTMLayoutProc(HWND__* hwnd, uint msg, uint wParam, int lParam);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     [return: MarshalAs(UnmanagedType.U1)]
     public static extern unsafe bool Initialize_HTMLayoutLib(sbyte* p0);
@@ -165,21 +165,21 @@ internal class Module
     public static extern unsafe bool HTMLayoutLib_FindDefaultBehavior(tagNMHL_ATTACH_BEHAVIOR* p0);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutLoadHtml(HWND__* p0, byte* p1, uint p2);
+    public static extern unsafe int HTMLayoutLoadHtml(HWND__* hwnd, byte* html, uint length);
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
     public static extern unsafe int HTMLayoutLoadFile(HWND__* p0, ushort* p1);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutSetCallback(HWND__* p0, void* p1, void* p2);
+    public static extern unsafe int HTMLayoutSetCallback(HWND__* hwnd, void* callback, void* param);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutVisitElements(void* p0, sbyte* p1, sbyte* p2, ushort* p3, void* p4, void* p5, uint p6);
+    public static extern unsafe int HTMLayoutVisitElements(void* he, sbyte* tag, sbyte* attr, ushort* value, void* callback, void* param, uint depth);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutSelectElements(void* p0, sbyte* p1, void* p2, void* p3);
+    public static extern unsafe int HTMLayoutSelectElements(void* he, sbyte* css, void* callback, void* param);
     [DllImport("htmlayout")]
     [MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig), SuppressUnmanagedCodeSecurity]
-    public static extern unsafe int HTMLayoutAttachEventHandlerEx(void* p0, void* p1, void* p2, uint p3);
+    public static extern unsafe int HTMLayoutAttachEventHandlerEx(void* he, void* proc, void* tag, uint groups);
 
     // Use for managed->native callbacks...
     public static unsafe int ElementCallback(void* he, void* param) {
